@@ -6,7 +6,6 @@ using System.Net.WebSockets;
 using Clients.EvoKitchen.Interfaces;
 using Clients.EvoKitchen.Models;
 using Clients.EvoKitchen.Models.Params;
-using Plugin.Sdk.Utilities;
 using Polly;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Common;

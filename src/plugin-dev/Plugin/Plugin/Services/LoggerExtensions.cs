@@ -7,6 +7,13 @@ namespace Plugin.App.Services
    {
       public static void Information(this ILogger logger, IOrder order)
       {
+         if (order is IDeliveryOrder deliveryOrder)
+         {
+            logger.Information(deliveryOrder);
+            return;
+         }
+
+         logger.Information("Заказ {OrderNum}:{OrderId}", order.Number, order.Id);
       }
 
       public static void Information(this ILogger logger, IDeliveryOrder deliveryOrder)

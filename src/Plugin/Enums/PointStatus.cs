@@ -1,0 +1,13 @@
+namespace Plugin.App.Enums
+{
+    /// <summary>
+    /// Состояние точки на сервере EvoKitchen.
+    /// </summary>
+    public enum PointStatus
+    {
+        Unconfigured,
+        Normal,
+        Stopped,
+        Boosted
+    }
+}
