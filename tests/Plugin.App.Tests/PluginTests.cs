@@ -67,7 +67,9 @@ public sealed class PluginTests : IDisposable
         _terminal.CreateOrder(_tea);
         _plugin = new BraleriaKitchenPlugin(_terminal);
         Wait.Until(() => Logged("[OrderSendWorker] Last revision is 1"));
-        return Resolve<OrderSendWorker>();
+        var worker = Resolve<OrderSendWorker>();
+        worker.Elapsed();
+        return worker;
     }
 
     [Fact]
