@@ -48,6 +48,19 @@ namespace Resto.Front.Api
             }
         }
 
+        /// <summary>
+        /// Adds to the order's kitchen order a compound item with a separate modifier on each half and, if asked, on the whole.
+        /// </summary>
+        public IKitchenOrderCompoundItem AddCompoundKitchenItem(IOrder order, bool commonModifier)
+        {
+            lock (_orders)
+            {
+                var item = new KitchenOrderCompoundItem { CommonModifiers = commonModifier ? new[] { new KitchenOrderItem() } : null };
+                KitchenOrderOf(order).Items.Add(item);
+                return item;
+            }
+        }
+
         public ICredentials AuthenticateByPin(string pin) => new Credentials();
 
         public IReadOnlyList<IProductCategory> GetProductCategories() => _categories;
@@ -93,17 +106,12 @@ namespace Resto.Front.Api
             lock (_orders)
             {
                 Change(Find(order.Id));
-                var kitchenOrder = _kitchenOrders.FirstOrDefault(k => k.BaseOrderId == order.Id);
-                if (kitchenOrder == null)
-                {
-                    _kitchenOrders.Add(kitchenOrder = new KitchenOrder { BaseOrderId = order.Id });
-                }
-
+                var kitchenOrder = KitchenOrderOf(order);
                 foreach (OrderItem item in items)
                 {
                     item.PrintTime = DateTime.Now;
                     item.Status = OrderItemStatus.PrintedNotCooking;
-                    kitchenOrder.Items.Add(new KitchenOrderItem());
+                    kitchenOrder.Items.Add(new KitchenOrderProductItem());
                 }
             }
         }
@@ -134,7 +142,7 @@ namespace Resto.Front.Api
         {
             lock (_orders)
             {
-                foreach (KitchenOrderItem item in items)
+                foreach (KitchenOrderItem item in items.Concat<object>(modifiers))
                 {
                     item.ProcessingStatus = status;
                 }
@@ -151,6 +159,17 @@ namespace Resto.Front.Api
                 _orders.Add(Change(order));
                 return order;
             }
+        }
+
+        private KitchenOrder KitchenOrderOf(IOrder order)
+        {
+            var kitchenOrder = _kitchenOrders.FirstOrDefault(k => k.BaseOrderId == order.Id);
+            if (kitchenOrder == null)
+            {
+                _kitchenOrders.Add(kitchenOrder = new KitchenOrder { BaseOrderId = order.Id });
+            }
+
+            return kitchenOrder;
         }
 
         private Order Find(Guid orderId) =>
@@ -220,11 +239,29 @@ namespace Resto.Front.Api
             public DateTime? SendTime { get; }
         }
 
-        private sealed class KitchenOrderItem : IKitchenOrderProductItem
+        // An item on the kitchen screen, or a separate modifier of one.
+        private class KitchenOrderItem : IKitchenOrderItem, IKitchenOrderModifierItem
         {
             public bool Deleted { get; }
+            public bool IsSeparate { get; } = true;
             public KitchenOrderItemProcessingStatus ProcessingStatus { get; set; }
+        }
+
+        private sealed class KitchenOrderProductItem : KitchenOrderItem, IKitchenOrderProductItem
+        {
             public IReadOnlyList<IKitchenOrderModifierItem> Modifiers { get; } = new IKitchenOrderModifierItem[0];
+        }
+
+        private sealed class KitchenOrderCompoundItemComponent : IKitchenOrderCompoundItemComponent
+        {
+            public IReadOnlyList<IKitchenOrderModifierItem> Modifiers { get; } = new[] { new KitchenOrderItem() };
+        }
+
+        private sealed class KitchenOrderCompoundItem : KitchenOrderItem, IKitchenOrderCompoundItem
+        {
+            public IReadOnlyList<IKitchenOrderModifierItem> CommonModifiers { get; set; }
+            public IKitchenOrderCompoundItemComponent PrimaryComponent { get; } = new KitchenOrderCompoundItemComponent();
+            public IKitchenOrderCompoundItemComponent SecondaryComponent { get; } = new KitchenOrderCompoundItemComponent();
         }
 
         private sealed class KitchenOrder : IKitchenOrder

@@ -60,13 +60,17 @@ public sealed class PluginTests : IDisposable
     }
 
     /// <summary>
-    /// Starts the plug-in with one order already in the terminal; returns once the order worker's first tick took the start revision.
+    /// Starts the plug-in, by default with one order already in the terminal; returns once the order worker's first tick took the start revision.
     /// </summary>
-    private OrderSendWorker Start()
+    private OrderSendWorker Start(bool withOrder = true)
     {
-        _terminal.CreateOrder(_tea);
+        if (withOrder)
+        {
+            _terminal.CreateOrder(_tea);
+        }
+
         _plugin = new BraleriaKitchenPlugin(_terminal);
-        Wait.Until(() => Logged("[OrderSendWorker] Last revision is 1"));
+        Wait.Until(() => Logged(withOrder ? "[OrderSendWorker] Last revision is 1" : "the list of orders is unavailable"));
         var worker = Resolve<OrderSendWorker>();
         worker.Elapsed();
         return worker;
@@ -140,6 +144,17 @@ public sealed class PluginTests : IDisposable
     }
 
     [Fact]
+    public void FirstOrderAfterAStartWithNoOrdersIsSent()
+    {
+        var worker = Start(withOrder: false);
+        var order = _terminal.CreateOrder(_tea);
+
+        worker.Elapsed();
+
+        Assert.Equal(new[] { order.Number }, SentNumbers());
+    }
+
+    [Fact]
     public void DeliveryOrderIsHeldBackUntilItsDurationIsApplied()
     {
         var worker = Start();
@@ -188,6 +203,19 @@ public sealed class PluginTests : IDisposable
         var kitchenOrder = _terminal.GetKitchenOrders().Single(kitchen => kitchen.BaseOrderId == order.Id);
         Assert.Equal(2, kitchenOrder.Items.Count(item => item.ProcessingStatus == KitchenOrderItemProcessingStatus.Processing1));
         Assert.Equal(revision, _terminal.GetOrderById(order.Id).Revision);
+    }
+
+    [Fact]
+    public void CookingMovesEveryModifierOfACompoundItemOnTheKitchenScreen()
+    {
+        Start();
+        var order = _terminal.CreateOrder(_tea);
+        var pizzas = new[] { _terminal.AddCompoundKitchenItem(order, true), _terminal.AddCompoundKitchenItem(order, false) };
+
+        Resolve<ICookingService>().StartOrderCooking(order, _terminal);
+
+        var modifiers = pizzas.SelectMany(pizza => (pizza.CommonModifiers ?? []).Concat(pizza.PrimaryComponent.Modifiers).Concat(pizza.SecondaryComponent.Modifiers));
+        Assert.Equal(5, modifiers.Count(modifier => modifier.ProcessingStatus == KitchenOrderItemProcessingStatus.Processing1));
     }
 
     [Fact]

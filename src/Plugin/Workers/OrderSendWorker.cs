@@ -33,7 +33,7 @@ namespace Plugin.App.Workers
         {
             _operationService = operationService;
             _stackedOrders = new List<IOrder>();
-            _revision = 0;
+            _revision = -1;
             Start();
         }
         
@@ -42,7 +42,7 @@ namespace Plugin.App.Workers
         {
             // Чтобы при запуске приложения не отправлялись старые заказы,
             // то нужно актуализировать ревизию (в случае если нет заказов для отправки).             
-            if (_revision == 0)
+            if (_revision == -1)
             {
                 _revision = GetLatestRevision();
                 return;
@@ -97,6 +97,8 @@ namespace Plugin.App.Workers
                     "Braleria Kitchen",
                     TimeSpan.FromSeconds(5));
             
+            // Сохранить заказы для повторной отправки, т.к. сохраненные ранее заказы уже убраны из очереди.
+            _stackedOrders.AddRange(orders);
             Logger.Information("[{WorkerName}] Unable to send orders. Last revision is: {Revision}",
                 nameof(OrderSendWorker), _revision);
         }

@@ -62,6 +62,7 @@ namespace Plugin.App.Services
             }
             catch (EntityNotFoundException)
             {
+               order = _operationService.GetOrderById(order.Id);
                items = GetUnprintedItems(order);
                operationService.PrintOrderItems(_credentials, order, items);
                _logger.Information("Заказ {OrderNum}:{OrderId}. Позиции были распечатаны: {@Items}.", order.Number, order.Id, items.Select(item => new { item.Deleted, item.Status }));
@@ -104,9 +105,9 @@ namespace Plugin.App.Services
             var modifiers = kitchenOrder.Items.SelectMany(item =>
                   item is IKitchenOrderProductItem productItem ? productItem.Modifiers :
                   item is IKitchenOrderCompoundItem compoundItem ?
-                  compoundItem.CommonModifiers?
-                     .SelectMany(commonModifier => compoundItem.PrimaryComponent?.Modifiers ?? new List<IKitchenOrderModifierItem>())
-                     .SelectMany(commonModifier => compoundItem.SecondaryComponent?.Modifiers ?? new List<IKitchenOrderModifierItem>()) :
+                  (compoundItem.CommonModifiers ?? new List<IKitchenOrderModifierItem>())
+                     .Concat(compoundItem.PrimaryComponent?.Modifiers ?? new List<IKitchenOrderModifierItem>())
+                     .Concat(compoundItem.SecondaryComponent?.Modifiers ?? new List<IKitchenOrderModifierItem>()) :
                   throw new NotSupportedException())
                .Where(item => !item.Deleted).Where(item => item.IsSeparate).Where(item => item.ProcessingStatus < KitchenOrderItemProcessingStatus.Processing1).ToList();
             
