@@ -113,9 +113,8 @@ namespace Plugin.App.Workers
         {
             try
             {
-                var list = new List<IOrder>();
-                list.AddRange(_operationService.GetOrders(
-                    false, false).Where(x => x.Revision > _revision).ToList());
+                var list = _operationService.GetOrders(
+                    false, false).Where(x => x.Revision > _revision).ToList();
                     
                 if (list.Count < 1)
                 {
@@ -125,7 +124,7 @@ namespace Plugin.App.Workers
                 }
     
                 Logger.Information("[{WorkerName}] Get list to send {Count} orders. Order numbers: {OrderNumbers}",
-                    nameof(OrderSendWorker), list.Count(), list.Select(o => o.Number).ToList());
+                    nameof(OrderSendWorker), list.Count, list.Select(o => o.Number).ToList());
                 return list;
             }
             catch (ArgumentNullException)
