@@ -6,6 +6,7 @@ using System.Net.WebSockets;
 using Clients.EvoKitchen.Interfaces;
 using Clients.EvoKitchen.Models;
 using Clients.EvoKitchen.Models.Params;
+using Plugin.App.Interfaces;
 using Polly;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Common;
@@ -15,7 +16,7 @@ using Serilog;
 
 namespace Plugin.App.Services
 {
-	public sealed class NomenclatureService : Plugin.App.Interfaces.INomenclatureService
+	public sealed class NomenclatureService : INomenclatureService
    {
       private const int MaxItemsPerResponse = 10_000;
       
