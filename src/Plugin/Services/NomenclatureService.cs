@@ -18,7 +18,7 @@ namespace Plugin.App.Services
 {
 	public sealed class NomenclatureService : INomenclatureService
    {
-      private const int MaxItemsPerResponse = 10_000;
+      private const int MaxItemsPerRequest = 10_000;
       
       private readonly IOperationService _operationService;
       private readonly INomenclatureClient _nomenclatureClient;
@@ -65,10 +65,10 @@ namespace Plugin.App.Services
          var items = GetItems();
          var itemsParams = new List<ItemsParam>();
 
-         while (items.Count > MaxItemsPerResponse)
+         while (items.Count > MaxItemsPerRequest)
          {
-            itemsParams.Add(new ItemsParam(items.GetRange(0, MaxItemsPerResponse), Guid.NewGuid()));
-            items.RemoveRange(0, MaxItemsPerResponse);
+            itemsParams.Add(new ItemsParam(items.GetRange(0, MaxItemsPerRequest), Guid.NewGuid()));
+            items.RemoveRange(0, MaxItemsPerRequest);
          }
 
          if (items.Count > 0)
